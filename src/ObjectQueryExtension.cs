@@ -1,0 +1,34 @@
+using System;
+using System.Data.Objects;
+using System.Collections.Generic;
+
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Text;
+
+namespace Talmevik.EFExtension
+{
+    public static class ObjectQueryExtension
+    {
+        /// <summary>
+        /// Turns x =&gt; x.A.B into the string path "A.B" for the string Include overload.
+        /// WithoutUpdate flags are ignored here.
+        /// </summary>
+        public static ObjectQuery<T> Include<T>(this ObjectQuery<T> query, Expression<Func<T, object>> path)
+        {
+            List<ExtendedPropertyInfo> rpMembers = new List<ExtendedPropertyInfo>();
+            EntityFrameworkHelper.CollectRelationalMembers(path, rpMembers);
+            StringBuilder first = new StringBuilder();
+            // Empty before the first name, so the path has no leading dot.
+            string dot = "";
+            foreach (var pi in rpMembers)
+            {
+                first.Append(dot);
+                first.Append(pi.PropertyInfo.Name);
+                dot = ".";
+            }
+
+            return query.Include(first.ToString());
+        }
+    }
+}
