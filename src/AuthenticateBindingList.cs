@@ -1,7 +1,7 @@
 using Talmevik.Security;
 using System;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 
 namespace Talmevik.EFExtension
 {

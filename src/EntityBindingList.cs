@@ -1,6 +1,6 @@
 using System;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Linq;
 using System.ComponentModel;
 using System.Collections;
@@ -48,7 +48,7 @@ namespace Talmevik.EFExtension
         {
             // A detached item was never added to the context, so there is nothing to delete.
             EntityObject obj = (EntityObject)Items[index];
-            if (obj.EntityState != System.Data.EntityState.Detached)
+            if (obj.EntityState != System.Data.Entity.EntityState.Detached)
             {
                 _context.DeleteObject(obj);
             }
@@ -64,7 +64,7 @@ namespace Talmevik.EFExtension
         {
             // add detached objects only.
             // If not detached, users must do the thing themselves
-            if (item.EntityState == System.Data.EntityState.Detached)
+            if (item.EntityState == System.Data.Entity.EntityState.Detached)
             {
                 // The set name is looked up in metadata on every insert.
                 _context.AddObject(item.EntitySetName(_context), item);
@@ -125,8 +125,8 @@ namespace Talmevik.EFExtension
         protected virtual void RestoreChangeOrDeletedEntities()
         {
             var entities = _context.GetAllEntities(
-                System.Data.EntityState.Deleted
-                | System.Data.EntityState.Modified
+                System.Data.Entity.EntityState.Deleted
+                | System.Data.Entity.EntityState.Modified
                 ).OfType<T>();
             foreach (var e in entities)
             {
@@ -139,9 +139,9 @@ namespace Talmevik.EFExtension
             get
             {
                 var entities = _context.GetAllEntities(
-                    System.Data.EntityState.Added
-                    | System.Data.EntityState.Deleted
-                    | System.Data.EntityState.Modified
+                    System.Data.Entity.EntityState.Added
+                    | System.Data.Entity.EntityState.Deleted
+                    | System.Data.Entity.EntityState.Modified
                     ).OfType<T>();
                 // Counts only tracked entities of type T. Changes to other types in the same
                 // context are ignored.
@@ -152,7 +152,7 @@ namespace Talmevik.EFExtension
         protected virtual void RejectNewEntities()
         {
             var entities = _context.GetAllEntities(
-                System.Data.EntityState.Added
+                System.Data.Entity.EntityState.Added
                 ).OfType<T>();
             foreach (var e in entities)
             {

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
-using System.Data.Objects;
-using System.Data.Metadata.Edm;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Metadata.Edm;
 
 namespace Talmevik.EFExtension
 {

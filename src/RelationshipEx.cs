@@ -1,11 +1,11 @@
 using System;
-using System.Data;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Reflection;
 using System.Linq.Expressions;
 using System.Linq;
-using System.Data.Metadata.Edm;
+using System.Data.Entity.Core.Metadata.Edm;
 
 namespace Talmevik.EFExtension
 {
