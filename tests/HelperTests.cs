@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity.Core;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Linq;
 using Sample;
