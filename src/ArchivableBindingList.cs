@@ -19,8 +19,8 @@ namespace Talmevik.EFExtension
         { }
 
         /// <summary>
-        /// Archives instead of deleting. DeleteObject is never called, and the stamp reaches the
-        /// database only on SaveChanges.
+        /// Archives instead of deleting, and the stamp reaches the database only on SaveChanges. A
+        /// row added and not saved yet is dropped from the context instead.
         /// </summary>
         protected override void RemoveItem(int index)
         {
@@ -29,9 +29,13 @@ namespace Talmevik.EFExtension
             // Records who archived the row, from Authenticate.Instance.UserId, and when.
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = System.DateTime.Now;
-            // Items.RemoveAt skips BindingList.RemoveItem, so bound controls get no ItemDeleted
-            // event.
-            Items.RemoveAt(index);
+            if (Items[index].EntityState == System.Data.Entity.EntityState.Added)
+            {
+                _context.DeleteObject(Items[index]);
+            }
+            // RemoveFromList goes through BindingList.RemoveItem, so bound controls get the
+            // ItemDeleted event.
+            RemoveFromList(Items[index]);
         }
 
         /// <summary>
@@ -82,7 +86,8 @@ namespace Talmevik.EFExtension
         }
 
         /// <summary>
-        /// Same archiving as above. The row stays in the context until SaveChanges.
+        /// Same archiving as above. The row stays in the context until SaveChanges, unless it was
+        /// added and not saved yet.
         /// </summary>
         protected override void RemoveItem(int index)
         {
@@ -90,7 +95,11 @@ namespace Talmevik.EFExtension
             IArchiveObject obj = (IArchiveObject)Items[index];
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = DateTime.Now;
-            Items.RemoveAt(index);
+            if (Items[index].EntityState == System.Data.Entity.EntityState.Added)
+            {
+                _context.DeleteObject(Items[index]);
+            }
+            RemoveFromList(Items[index]);
         }
 
         protected override void LoadData(IEnumerable<T> list = null)

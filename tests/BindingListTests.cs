@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Sample;
 using Talmevik.Security;
@@ -106,8 +107,14 @@ namespace Talmevik.EFExtension.Tests
         {
             var list = open(Context);
             var person = (Person)list[0];
+            var deleted = -1;
+            list.ListChanged += (sender, e) => { if (e.ListChangedType == ListChangedType.ItemDeleted) deleted = e.NewIndex; };
             list.RemoveAt(0);
+            Assert.Equal(0, deleted);
+            // A row added and removed before saving is not written.
+            list.RemoveAt(list.Add(new Person { Name = "Cid" }));
             list.SaveChanges();
+            Assert.DoesNotContain(Stored(), p => p.Name == "Cid");
             var stored = Stored().Single(p => p.Id == person.Id);
             Assert.Equal(UserId, stored.DeletedGUID);
             Assert.InRange(stored.DeletedDate.Value, DateTime.Now.AddMinutes(-1), DateTime.Now);
