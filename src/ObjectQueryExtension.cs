@@ -16,19 +16,19 @@ namespace Talmevik.EFExtension
         /// </summary>
         public static ObjectQuery<T> Include<T>(this ObjectQuery<T> query, Expression<Func<T, object>> path)
         {
-            List<ExtendedPropertyInfo> rpMembers = new List<ExtendedPropertyInfo>();
-            EntityFrameworkHelper.CollectRelationalMembers(path, rpMembers);
-            StringBuilder first = new StringBuilder();
+            List<ExtendedPropertyInfo> members = new List<ExtendedPropertyInfo>();
+            EntityFrameworkHelper.CollectRelationalMembers(path, members);
+            StringBuilder includePath = new StringBuilder();
             // Empty before the first name, so the path has no leading dot.
             string dot = "";
-            foreach (var pi in rpMembers)
+            foreach (var pi in members)
             {
-                first.Append(dot);
-                first.Append(pi.PropertyInfo.Name);
+                includePath.Append(dot);
+                includePath.Append(pi.PropertyInfo.Name);
                 dot = ".";
             }
 
-            return query.Include(first.ToString());
+            return query.Include(includePath.ToString());
         }
     }
 }

@@ -53,13 +53,13 @@ namespace Talmevik.EFExtension
 
 			foreach (PropertyInfo pty in properties)
 			{
-				EdmScalarPropertyAttribute[] attibutes = (EdmScalarPropertyAttribute[])pty.GetCustomAttributes(typeof(EdmScalarPropertyAttribute), false);
+				EdmScalarPropertyAttribute[] attributes = (EdmScalarPropertyAttribute[])pty.GetCustomAttributes(typeof(EdmScalarPropertyAttribute), false);
 
-				foreach (EdmScalarPropertyAttribute attibute in attibutes)
+				foreach (EdmScalarPropertyAttribute attribute in attributes)
 				{
 					// Keys are skipped unless copyKeys is true, so the copy can be added as a new
 					// record.
-					if (copyKeys == true || attibute.EntityKeyProperty == false)
+					if (copyKeys == true || attribute.EntityKeyProperty == false)
 						pty.SetValue(copy, pty.GetValue(entity, null), null);
 				}
 			}
