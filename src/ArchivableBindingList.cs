@@ -25,7 +25,7 @@ namespace Talmevik.EFExtension
         protected override void RemoveItem(int index)
         {
             // archive other than delete
-            IArchiveObject obj = (IArchiveObject)Items[index];
+            IArchiveObject obj = Items[index];
             // Records who archived the row, from Authenticate.Instance.UserId, and when.
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = System.DateTime.Now;
@@ -92,7 +92,7 @@ namespace Talmevik.EFExtension
         protected override void RemoveItem(int index)
         {
             // archive other than delete
-            IArchiveObject obj = (IArchiveObject)Items[index];
+            IArchiveObject obj = Items[index];
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = DateTime.Now;
             if (Items[index].EntityState == System.Data.Entity.EntityState.Added)

@@ -47,7 +47,7 @@ namespace Talmevik.EFExtension
         protected override void RemoveItem(int index)
         {
             // A detached item was never added to the context, so there is nothing to delete.
-            EntityObject obj = (EntityObject)Items[index];
+            T obj = Items[index];
             if (obj.EntityState != System.Data.Entity.EntityState.Detached)
             {
                 _context.DeleteObject(obj);

@@ -24,9 +24,9 @@ namespace Talmevik.EFExtension
 		{
 			return context.MetadataWorkspace.GetItems(DataSpace.CSpace)
 				.Where(m => m.BuiltInTypeKind == BuiltInTypeKind.EntityType)
-				.Select(meta => new { m = meta, e = meta as EntityType })
-				.Where(e => (e.e.BaseType != null))
-				.Select(e => e.e.Name)
+				.Select(meta => meta as EntityType)
+				.Where(e => (e.BaseType != null))
+				.Select(e => e.Name)
 				.ToList();
 		}
 	}
