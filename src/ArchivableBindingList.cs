@@ -25,17 +25,17 @@ namespace Talmevik.EFExtension
         protected override void RemoveItem(int index)
         {
             // archive other than delete
-            IArchiveObject obj = Items[index];
+            T obj = Items[index];
             // Records who archived the row, from Authenticate.Instance.UserId, and when.
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = System.DateTime.Now;
-            if (Items[index].EntityState == System.Data.Entity.EntityState.Added)
+            if (obj.EntityState == System.Data.Entity.EntityState.Added)
             {
-                _context.DeleteObject(Items[index]);
+                _context.DeleteObject(obj);
             }
             // RemoveFromList goes through BindingList.RemoveItem, so bound controls get the
             // ItemDeleted event.
-            RemoveFromList(Items[index]);
+            RemoveFromList(obj);
         }
 
         /// <summary>
@@ -92,14 +92,14 @@ namespace Talmevik.EFExtension
         protected override void RemoveItem(int index)
         {
             // archive other than delete
-            IArchiveObject obj = Items[index];
+            T obj = Items[index];
             obj.DeletedGUID = Authenticate.Instance.UserId;
             obj.DeletedDate = DateTime.Now;
-            if (Items[index].EntityState == System.Data.Entity.EntityState.Added)
+            if (obj.EntityState == System.Data.Entity.EntityState.Added)
             {
-                _context.DeleteObject(Items[index]);
+                _context.DeleteObject(obj);
             }
-            RemoveFromList(Items[index]);
+            RemoveFromList(obj);
         }
 
         protected override void LoadData(IEnumerable<T> list = null)
